@@ -93,6 +93,8 @@ namespace IXRORIO
                     }
 
                     CreateLog("Passport CloudSave™ - SOLRENEX Cloud Remover: ", MESSAGE);
+
+                    result = true;
                 }
                 else
                 {

@@ -40,7 +40,7 @@ namespace IXRORIO
         static string   EXE_DIR                        = Path.GetDirectoryName(Assembly.GetExecutingAssembly().Location);
         static string   ENCRYPTED_FILE                 = string.Empty;
         static string   FILE                           = string.Empty;
-        static string   STORAGE_SIZE                   = string.Empty;
+        public static string   STORAGE_SIZE             = string.Empty;
         static string   EXPIRATION_DATE                = string.Empty;
         static string   SQL_BUCKET_NAME                = string.Empty;
         static string   TOP_LEVEL_BUCKET_NAME          = string.Empty;
@@ -202,7 +202,7 @@ namespace IXRORIO
                     Timeout = TimeSpan.FromHours(1),
                     ForcePathStyle = true,
                     UseHttp = SERVICE_URL.StartsWith("http://"),
-                    RetryMode = Amazon.Runtime.RequestRetryMode.Legacy,
+                    RetryMode = Amazon.Runtime.RequestRetryMode.Standard,
                     MaxErrorRetry = 10
                 };
 
@@ -274,6 +274,8 @@ namespace IXRORIO
                     await UploadFileAsync(FILE, BUCKET_NAME, OBJECT_NAME, ACCESS_KEY, SECRET_KEY, SERVICE_URL);
                     DeleteLocalFile(FILE);
                 }
+
+                succeeded = true;
             }
             else
             {
@@ -451,7 +453,7 @@ namespace IXRORIO
                     Timeout = TimeSpan.FromHours(1),
                     ForcePathStyle = true,
                     UseHttp = SERVICE_URL.StartsWith("http://"),
-                    RetryMode = Amazon.Runtime.RequestRetryMode.Legacy,
+                    RetryMode = Amazon.Runtime.RequestRetryMode.Standard,
                     MaxErrorRetry = 10
                 };
 
