@@ -74,6 +74,7 @@ namespace IXRORIO
             // 
             // btnWinPwdCancel
             // 
+            this.btnWinPwdCancel.DialogResult = System.Windows.Forms.DialogResult.Cancel;
             this.btnWinPwdCancel.Location = new System.Drawing.Point(199, 126);
             this.btnWinPwdCancel.Name = "btnWinPwdCancel";
             this.btnWinPwdCancel.Size = new System.Drawing.Size(75, 23);
