@@ -120,7 +120,10 @@ namespace System.Windows.Forms.DataVisualization.Charting
                 start += sweep;
             }
 
-            g.FillEllipse(new SolidBrush(BackColor), ring.X + side / 4, ring.Y + side / 4, side / 2, side / 2);
+            using (Brush hole = new SolidBrush(BackColor))
+            {
+                g.FillEllipse(hole, ring.X + side / 4, ring.Y + side / 4, side / 2, side / 2);
+            }
         }
 
         private void PaintBars(Graphics g, Series series)

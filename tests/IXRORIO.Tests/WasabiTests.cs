@@ -14,7 +14,7 @@ namespace IXRORIO.Tests
     {
         private static readonly byte[] DATA = Enumerable.Range(0, 3000).Select(i => (byte)(i * 7)).ToArray();
 
-        private static string File_(string dir, string name, byte[] bytes)
+        private static string WriteFile(string dir, string name, byte[] bytes)
         {
             string path = Path.Combine(dir, name);
             File.WriteAllBytes(path, bytes);
@@ -25,7 +25,7 @@ namespace IXRORIO.Tests
         public async Task Upload_puts_the_object_under_the_company_and_answers_ok()
         {
             string bucket = StandIns.Bucket("wasabi-upload");
-            string file = File_(StandIns.TempDir(), "notes.txt", DATA);
+            string file = WriteFile(StandIns.TempDir(), "notes.txt", DATA);
 
             using (AmazonS3Client client = StandIns.Client())
             {
@@ -37,7 +37,7 @@ namespace IXRORIO.Tests
         [Fact]
         public async Task Upload_to_a_missing_bucket_answers_the_service_message()
         {
-            string file = File_(StandIns.TempDir(), "notes.txt", DATA);
+            string file = WriteFile(StandIns.TempDir(), "notes.txt", DATA);
 
             using (AmazonS3Client client = StandIns.Client())
                 Assert.Equal("The specified bucket does not exist", await Wasabi.UploadObjectFromFileAsync(client, "contoso/", "no-such-bucket", "notes.txt", file));
@@ -47,7 +47,7 @@ namespace IXRORIO.Tests
         public async Task Download_unzips_into_the_folder_and_asks_to_open_it()
         {
             string zip = Path.Combine(StandIns.TempDir(), "docs.zip");
-            Wasabi.CompressFile(File_(Path.GetDirectoryName(zip), "docs.bin", DATA), Path.Combine(Path.GetDirectoryName(zip), "docs.bin"));
+            Wasabi.CompressFile(WriteFile(Path.GetDirectoryName(zip), "docs.bin", DATA), Path.Combine(Path.GetDirectoryName(zip), "docs.bin"));
             string bucket = StandIns.Bucket("wasabi-download");
             string target = StandIns.TempDir();
             string question = null;
@@ -79,13 +79,13 @@ namespace IXRORIO.Tests
         public void Decrypt_reverses_encrypt_and_reads_an_encrypted_upload()
         {
             string dir = StandIns.TempDir();
-            Wasabi.EncryptFile(File_(dir, "plain.bin", DATA), Path.Combine(dir, "sealed.bin"));
+            Wasabi.EncryptFile(WriteFile(dir, "plain.bin", DATA), Path.Combine(dir, "sealed.bin"));
             Wasabi.DecryptFile(Path.Combine(dir, "sealed.bin"), Path.Combine(dir, "opened.bin"));
             Assert.NotEqual(DATA, File.ReadAllBytes(Path.Combine(dir, "sealed.bin")));
             Assert.Equal(DATA, File.ReadAllBytes(Path.Combine(dir, "opened.bin")));
 
             string bucket = StandIns.Bucket("wasabi-encrypted");
-            File_(dir, "job.zip", DATA);
+            WriteFile(dir, "job.zip", DATA);
             Assert.Equal(0, Program.Run(new[] { "UPLOAD", bucket, "job.zip", "docs", dir, "Y", "N/A" }));
             using (AmazonS3Client client = StandIns.Client())
             using (GetObjectResponse response = client.GetObject(bucket, "contoso/docs/encrypted/job.zip"))
@@ -99,7 +99,7 @@ namespace IXRORIO.Tests
         public void Compress_holds_the_file_under_the_target_name_and_decompress_unpacks_it()
         {
             string dir = StandIns.TempDir();
-            string source = File_(dir, "report.bak", DATA);
+            string source = WriteFile(dir, "report.bak", DATA);
 
             Wasabi.CompressFile(source, Path.Combine(dir, "archive.dat"));
             Wasabi.DeCompressFile(Path.Combine(dir, "archive.zip"), Path.Combine(dir, "out"));
