@@ -109,8 +109,8 @@ namespace IXRORIO.Tests
             lock (MAIL) return MAIL.ToString();
         }
 
-        /// <summary>Runs the program's command; once its window is open, act is done on it on the window's thread.</summary>
-        public static int RunWithWindow(string[] args, Action<Form> act)
+        /// <summary>Once a window is open, does act on it on the window's thread; the answer tells what act threw.</summary>
+        public static Func<Exception> OnWindow(Action<Form> act)
         {
             Exception failure = null;
             EventHandler idle = null;
@@ -132,10 +132,16 @@ namespace IXRORIO.Tests
                 }
             };
             Application.Idle += idle;
+            return () => failure;
+        }
 
+        /// <summary>Runs the program's command, doing act on its window once it is open.</summary>
+        public static int RunWithWindow(string[] args, Action<Form> act)
+        {
+            Func<Exception> failure = OnWindow(act);
             int code = Program.Run(args);
-            if (failure != null)
-                throw new Exception("in the window", failure);
+            if (failure() != null)
+                throw new Exception("in the window", failure());
             return code;
         }
 

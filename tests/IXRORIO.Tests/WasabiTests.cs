@@ -56,16 +56,11 @@ namespace IXRORIO.Tests
             {
                 client.PutObject(new PutObjectRequest { BucketName = bucket, Key = "contoso/docs/docs.zip", FilePath = zip });
 
-                EventHandler answer = null;
-                answer = (s, e) =>
+                StandIns.OnWindow(box =>
                 {
-                    Form box = Application.OpenForms.Cast<Form>().LastOrDefault();
-                    if (box == null) return;
-                    Application.Idle -= answer;
                     question = box.Text;
                     box.Controls.OfType<Button>().First(b => b.Text.Contains("No")).PerformClick();
-                };
-                Application.Idle += answer;
+                });
 
                 Assert.Equal("OK", await Task.Run(() => Wasabi.DownloadFile(client, bucket, "contoso/docs/docs.zip", target, "Y", "N")));
             }
