@@ -70,27 +70,36 @@ namespace IXRORIO
                         BucketName = BUCKET_NAME
                     };
 
-                    var response = client.ListObjects(request);
-
-                    var deleteRequest = new DeleteObjectRequest
+                    ListObjectsResponse response;
+                    do
                     {
-                        BucketName = BUCKET_NAME
-                    };
+                        response = client.ListObjects(request);
 
-                    if (response != null && response.S3Objects != null)
-                    {
-                        foreach (var entry in response.S3Objects)
+                        var deleteRequest = new DeleteObjectRequest
                         {
-                            if (Path.GetExtension(entry.Key) != ".ini" && Path.GetExtension(entry.Key) != ".lic" && entry.Key.Contains(JOB_NAME))
+                            BucketName = BUCKET_NAME
+                        };
+
+                        if (response != null && response.S3Objects != null)
+                        {
+                            foreach (var entry in response.S3Objects)
                             {
-                                if (entry.LastModified < DateTime.Now.Subtract(TimeSpan.FromDays(Convert.ToInt32(NUM_DAYS))))
+                                if (Path.GetExtension(entry.Key) != ".ini" && Path.GetExtension(entry.Key) != ".lic" && entry.Key.Contains(JOB_NAME))
                                 {
-                                    deleteRequest.Key = entry.Key;
-                                    var deleteResponse = client.DeleteObject(deleteRequest);
+                                    if (entry.LastModified < DateTime.Now.Subtract(TimeSpan.FromDays(Convert.ToInt32(NUM_DAYS))))
+                                    {
+                                        deleteRequest.Key = entry.Key;
+                                        var deleteResponse = client.DeleteObject(deleteRequest);
+                                    }
                                 }
                             }
+
+                            // The next page starts after this page's last key.
+                            if (response.IsTruncated == true && response.S3Objects.Count > 0)
+                                request.Marker = response.NextMarker ?? response.S3Objects[response.S3Objects.Count - 1].Key;
                         }
                     }
+                    while (response != null && response.IsTruncated == true);
 
                     CreateLog("Passport CloudSave™ - SOLRENEX Cloud Remover: ", MESSAGE);
 

@@ -252,6 +252,8 @@ namespace IXRORIO
 
             if (ReadINI())
             {
+                succeeded = true;
+
                 if (OBJECT_NAME == "N/A")
                 {
                     string[] files = Directory.GetFiles(LOCAL_PATH, "*.zip");
@@ -260,9 +262,11 @@ namespace IXRORIO
                     {
                         OBJECT_NAME = COMPANY_NAME + "/" + JOB_NAME + "/" + Path.GetFileName(file);
 
-                        await UploadFileAsync(file, BUCKET_NAME, OBJECT_NAME, ACCESS_KEY, SECRET_KEY, SERVICE_URL);
-
-                        DeleteLocalFile(file);
+                        // The local zip is removed only once it is in the cloud.
+                        if (await UploadFileAsync(file, BUCKET_NAME, OBJECT_NAME, ACCESS_KEY, SECRET_KEY, SERVICE_URL))
+                            DeleteLocalFile(file);
+                        else
+                            succeeded = false;
                     }
                 }
                 else
@@ -271,11 +275,11 @@ namespace IXRORIO
 
                     OBJECT_NAME = COMPANY_NAME + "/" + JOB_NAME + "/" + OBJECT_NAME;
 
-                    await UploadFileAsync(FILE, BUCKET_NAME, OBJECT_NAME, ACCESS_KEY, SECRET_KEY, SERVICE_URL);
-                    DeleteLocalFile(FILE);
+                    if (await UploadFileAsync(FILE, BUCKET_NAME, OBJECT_NAME, ACCESS_KEY, SECRET_KEY, SERVICE_URL))
+                        DeleteLocalFile(FILE);
+                    else
+                        succeeded = false;
                 }
-
-                succeeded = true;
             }
             else
             {
@@ -296,9 +300,9 @@ namespace IXRORIO
             return succeeded;
         }
         //-----------------------------------------------------------------------------------------------------------------
-        static async Task UploadFileAsync(string filePath, string bucketName, string objectKey, string accessKey, string secretKey, string serviceUrl)
+        static async Task<bool> UploadFileAsync(string filePath, string bucketName, string objectKey, string accessKey, string secretKey, string serviceUrl)
         {
-            string tempFile = Path.Combine(LOCAL_PATH, Path.GetFileName(Path.GetTempFileName()));
+            string tempFile = Path.Combine(LOCAL_PATH, Path.GetRandomFileName());
 
             TransferUtilityUploadRequest request = new TransferUtilityUploadRequest();
 
@@ -328,7 +332,7 @@ namespace IXRORIO
                         BucketName  = bucketName,
                         FilePath    = EncryptFile(filePath, tempFile),
                         PartSize    = 10 * (1000 * 1000),
-                        Key         = Path.GetDirectoryName(objectKey) + "/encrypted/" + Path.GetFileName(objectKey)
+                        Key         = objectKey.Substring(0, objectKey.LastIndexOf("/")) + "/encrypted/" + Path.GetFileName(objectKey)
                         
                     };   
                 }
@@ -353,6 +357,8 @@ namespace IXRORIO
                 }
 
                 CreateLog("Contoso CloudSave™ - Contoso Cloud Service: ", "File '" + objectKey + "' was uploaded successfully. Timestamp: " + DateTime.Now.ToString() + ".");
+
+                return true;
             }
             catch (AmazonS3Exception a)
             {
@@ -384,6 +390,8 @@ namespace IXRORIO
                     //----
                 }
             }
+
+            return false;
         }
         //-----------------------------------------------------------------------------------------------------------------
         public async static Task<bool> DeleteFileAsync(string bucket, string key)
@@ -643,31 +651,22 @@ namespace IXRORIO
                 UnicodeEncoding UE = new UnicodeEncoding();
                 byte[] key = UE.GetBytes(password);
 
-                FileStream fsCrypt = new FileStream(outputFile, FileMode.Create);
-
-                RijndaelManaged RMCrypto = new RijndaelManaged();
-
-                CryptoStream cs = new CryptoStream(fsCrypt, RMCrypto.CreateEncryptor(key, key), CryptoStreamMode.Write);
-
-                FileStream fsIn = new FileStream(inputFile, FileMode.Open, FileAccess.Read);
-
-                int data;
-                while ((data = fsIn.ReadByte()) != -1)
-                    cs.WriteByte((byte)data);
-
-                fsIn.Close();
-                cs.Close();
-                fsCrypt.Close();
-
-                fsIn.Dispose();
-                cs.Dispose();
-                fsCrypt.Dispose();
-                RMCrypto.Dispose();
-
+                using (FileStream fsCrypt = new FileStream(outputFile, FileMode.Create))
+                using (RijndaelManaged RMCrypto = new RijndaelManaged())
+                using (CryptoStream cs = new CryptoStream(fsCrypt, RMCrypto.CreateEncryptor(key, key), CryptoStreamMode.Write))
+                using (FileStream fsIn = new FileStream(inputFile, FileMode.Open, FileAccess.Read))
+                {
+                    int data;
+                    while ((data = fsIn.ReadByte()) != -1)
+                        cs.WriteByte((byte)data);
+                }
             }
             catch (Exception e)
             {
                 CreateLog("Contoso CloudSave™ - ContosoAWS3: ", "File '" + outputFile + "' encryption has failed. Error: " + e.Message + ". Timestamp: " + DateTime.Now.ToString());
+                // The upload fails rather than send a missing or partial file as the backup.
+                DeleteLocalFile(outputFile);
+                throw;
             }
 
             ENCRYPTED_FILE = outputFile;
@@ -683,28 +682,22 @@ namespace IXRORIO
 
             byte[] key = UE.GetBytes(password);
 
-            FileStream fsCrypt = await Task.Factory.StartNew(() => new FileStream(inputFile, FileMode.Open));
-
-            RijndaelManaged RMCrypto = new RijndaelManaged();
-
-            CryptoStream cs = new CryptoStream(fsCrypt,
+            using (FileStream fsCrypt = await Task.Factory.StartNew(() => new FileStream(inputFile, FileMode.Open)))
+            using (RijndaelManaged RMCrypto = new RijndaelManaged())
+            using (CryptoStream cs = new CryptoStream(fsCrypt,
                                                 RMCrypto.CreateDecryptor(key, key),
-                                                CryptoStreamMode.Read);
-
-            FileStream fsOut = new FileStream(outputFile, FileMode.Create);
-
-            int data;
-            int bytesRead = 0;
-            while ((data = cs.ReadByte()) != -1)
+                                                CryptoStreamMode.Read))
+            using (FileStream fsOut = new FileStream(outputFile, FileMode.Create))
             {
-                fsOut.WriteByte((byte)data);
-                bytesRead += data;
-                if (bytesRead >= 1000) { Application.DoEvents(); bytesRead = 0; }
+                int data;
+                int bytesRead = 0;
+                while ((data = cs.ReadByte()) != -1)
+                {
+                    fsOut.WriteByte((byte)data);
+                    bytesRead += data;
+                    if (bytesRead >= 1000) { Application.DoEvents(); bytesRead = 0; }
+                }
             }
-
-            fsOut.Close();
-            cs.Close();
-            fsCrypt.Close();
 
             if (removeOriginal)
             {

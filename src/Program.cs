@@ -11,8 +11,6 @@ namespace IXRORIO
      */
     static class Program
     {
-        private const string CUT_OFF_DATE = "@CUT_OFF_DATE";
-
         [STAThread]
         static int Main(string[] args)
         {
@@ -96,8 +94,9 @@ namespace IXRORIO
 
                         if (args.Length > 4)
                         {
-                            command.Parameters.AddWithValue(CUT_OFF_DATE, DateTime.Now.AddDays(-Convert.ToInt32(args[4])));
-                            command.CommandText = all ? sql.AllDbsBackup(args[3], CUT_OFF_DATE) : sql.SingleDbBackup(args[2], args[3], CUT_OFF_DATE);
+                            // ISO 8601, which SQL Server reads the same whatever its language setting.
+                            string cut_off_date = DateTime.Now.AddDays(-Convert.ToInt32(args[4])).ToString("s");
+                            command.CommandText = all ? sql.AllDbsBackup(args[3], cut_off_date) : sql.SingleDbBackup(args[2], args[3], cut_off_date);
                         }
                         else
                         {

@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using System.IO; 
 using System.IO.Compression;
 using System.Threading.Tasks;
@@ -18,6 +19,7 @@ namespace IXRORIO
         public static async Task<bool> RunCompression()
         {
             bool succeeded = true;
+            List<string> archived = new List<string>();
             // CreateLog writes to this path, so it is set before any step that can log.
             LOG_PATH = Path.Combine(BKP_DIR, "backup.log");
 
@@ -73,9 +75,10 @@ namespace IXRORIO
                             // --- ALSO SKIP SQL .BAK FILES IF THEY ARE LOCKED ---
                             try
                             {
-                                // A locked file is logged and skipped; the archive is still
+                                // A locked file is logged, skipped and kept; the archive is still
                                 // completed and the run still counts as successful.
                                 archive.CreateEntryFromFile(file, Path.GetFileName(file), CompressionLevel.Fastest);
+                                archived.Add(file);
                             }
                             catch (Exception innerEx)
                             {
@@ -102,9 +105,9 @@ namespace IXRORIO
             }
             finally
             {
-                // Runs on success and on failure alike, so the .bak files in BKP_DIR are deleted
-                // even when the archive was not written or some of them were skipped as locked.
-                RemoveOriginals();
+                // Deletes only the .bak files that the written archive holds: none on a failure
+                // or in folder mode, and not those skipped as locked.
+                if (succeeded) { RemoveOriginals(archived); }
             }
             return succeeded;
         }
@@ -145,9 +148,8 @@ namespace IXRORIO
             }
         }
 
-        private static void RemoveOriginals()
+        private static void RemoveOriginals(List<string> bkpFiles)
         {
-            string[] bkpFiles = Directory.GetFiles(BKP_DIR, "*.bak");
             foreach (string file in bkpFiles)
             {
                 File.Delete(file);

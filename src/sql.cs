@@ -17,7 +17,7 @@ namespace IXRORIO
         internal static string AllDbsBackup(string backup_path)
         {
             string command =
-                "DECLARE @name VARCHAR(50) " + Environment.NewLine +
+                "DECLARE @name VARCHAR(128) " + Environment.NewLine +
                 "DECLARE @path VARCHAR(256) " + Environment.NewLine +
                 "DECLARE @fileName VARCHAR(256) " + Environment.NewLine +
                 "DECLARE @fileDate VARCHAR(20) " + Environment.NewLine +
@@ -56,7 +56,7 @@ namespace IXRORIO
         internal static string AllDbsBackup(string backup_path, string cut_off_date)
         {
             string command =
-                "DECLARE @name VARCHAR(50) " + Environment.NewLine +
+                "DECLARE @name VARCHAR(128) " + Environment.NewLine +
                 "DECLARE @path VARCHAR(256) " + Environment.NewLine +
                 "DECLARE @fileName VARCHAR(256) " + Environment.NewLine +
                 "DECLARE @fileDate VARCHAR(20) " + Environment.NewLine +
@@ -66,7 +66,7 @@ namespace IXRORIO
                 Environment.NewLine +
                 "SELECT @fileDate = CONVERT(VARCHAR(20),GETDATE(),112) + '_' + REPLACE(CONVERT(VARCHAR(20),GETDATE(),108),':','') " + Environment.NewLine +
                 Environment.NewLine +
-                "SET @cutOffDate = " + cut_off_date + " " + Environment.NewLine +
+                "SET @cutOffDate = '" + SqlLiteral(cut_off_date) + "' " + Environment.NewLine +
                 "DECLARE db_cursor CURSOR READ_ONLY FOR " + Environment.NewLine +
                 Environment.NewLine +
                 "SELECT name " + Environment.NewLine +
@@ -98,7 +98,7 @@ namespace IXRORIO
         internal static string SingleDbBackup(string db, string backup_path)
         {
             string command =
-                "DECLARE @name VARCHAR(50) " + Environment.NewLine +
+                "DECLARE @name VARCHAR(128) " + Environment.NewLine +
                 "DECLARE @path VARCHAR(256) " + Environment.NewLine +
                 "DECLARE @fileName VARCHAR(256) " + Environment.NewLine +
                 "DECLARE @fileDate VARCHAR(20) " + Environment.NewLine +
@@ -119,7 +119,7 @@ namespace IXRORIO
         internal static string SingleDbBackup(string db, string backup_path, string cut_off_date)
         {
             string command =
-                "DECLARE @name VARCHAR(50) " + Environment.NewLine +
+                "DECLARE @name VARCHAR(128) " + Environment.NewLine +
                 "DECLARE @path VARCHAR(256) " + Environment.NewLine +
                 "DECLARE @fileName VARCHAR(256) " + Environment.NewLine +
                 "DECLARE @fileDate VARCHAR(20) " + Environment.NewLine +
@@ -129,7 +129,7 @@ namespace IXRORIO
                 Environment.NewLine +
                 @"SET @path = '" + SqlLiteral(backup_path) + @"\' " + Environment.NewLine +
                 Environment.NewLine +
-                "SET @cutOffDate = " + cut_off_date + " " + Environment.NewLine +
+                "SET @cutOffDate = '" + SqlLiteral(cut_off_date) + "' " + Environment.NewLine +
                 Environment.NewLine +
                 "SELECT @fileDate = CONVERT(VARCHAR(20),GETDATE(),112) + '_' + REPLACE(CONVERT(VARCHAR(20),GETDATE(),108),':','') " + Environment.NewLine +
                 Environment.NewLine +

@@ -21,7 +21,7 @@ namespace IXRORIO.Tests
         private static string[] Keys(string bucket)
         {
             using (AmazonS3Client client = StandIns.Client())
-                return client.ListObjects(bucket).S3Objects.Select(o => o.Key).OrderBy(k => k).ToArray();
+                return client.ListObjects(new ListObjectsRequest { BucketName = bucket, MaxKeys = 1000 }).S3Objects.Select(o => o.Key).OrderBy(k => k).ToArray();
         }
 
         [Fact]
@@ -32,9 +32,12 @@ namespace IXRORIO.Tests
             File.WriteAllText(Path.Combine(source, "a.txt"), "a");
             File.WriteAllText(Path.Combine(source, "sub", "b.txt"), "b");
             string backups = StandIns.TempDir();
+            File.WriteAllText(Path.Combine(backups, "Sales_full.bak"), "backup");
 
             Assert.Equal(0, Program.Run(new[] { "zip", source, backups, "N/A" }));
 
+            // The folder's archive does not hold the .bak file, so it stays.
+            Assert.True(File.Exists(Path.Combine(backups, "Sales_full.bak")));
             string zip = Assert.Single(Directory.GetFiles(backups, "*.zip"));
             Assert.StartsWith("My_Docs_", Path.GetFileName(zip));
             using (ZipArchive archive = ZipFile.OpenRead(zip))
@@ -54,6 +57,18 @@ namespace IXRORIO.Tests
             Assert.Empty(Directory.GetFiles(backups, "*.bak"));
             using (ZipArchive archive = ZipFile.OpenRead(zip))
                 Assert.Equal("Sales_full.bak", Assert.Single(archive.Entries).FullName);
+        }
+
+        [Fact]
+        public void Failing_zip_of_a_bak_file_keeps_it()
+        {
+            string backups = StandIns.TempDir();
+            File.WriteAllText(Path.Combine(backups, "Sales.bak"), "backup");
+
+            // A single .bak file is named by the part before its first underscore; this one has none.
+            Assert.Equal(1, Program.Run(new[] { "ZIP", "N/A", backups, "N/A" }));
+
+            Assert.True(File.Exists(Path.Combine(backups, "Sales.bak")));
         }
 
         [Fact]
@@ -82,6 +97,21 @@ namespace IXRORIO.Tests
         }
 
         [Fact]
+        public void Failed_upload_keeps_the_local_zip_and_exits_1()
+        {
+            string local = StandIns.TempDir();
+            File.WriteAllText(Path.Combine(local, "one.zip"), "1");
+
+            Assert.Equal(1, Program.Run(new[] { "UPLOAD", "no-such-bucket", "N/A", "docs", local, "N", "N/A" }));
+
+            // A file that cannot be encrypted is not uploaded in its place, nor left behind as a zip.
+            string bucket = StandIns.Bucket("upload-failed");
+            Assert.Equal(1, Program.Run(new[] { "UPLOAD", bucket, "missing.zip", "docs", local, "Y", "N/A" }));
+            Assert.Empty(Keys(bucket));
+            Assert.Equal(new[] { Path.Combine(local, "one.zip") }, Directory.GetFiles(local, "*.zip"));
+        }
+
+        [Fact]
         public void Encrypted_upload_downloads_back_to_the_original_bytes()
         {
             string bucket = StandIns.Bucket("upload-encrypted");
@@ -102,7 +132,8 @@ namespace IXRORIO.Tests
         [Fact]
         public void Remove_takes_the_old_copies_of_one_job_only()
         {
-            string bucket = StandIns.Bucket("remove", ("contoso/daily/a.zip", 10), ("contoso/weekly/b.zip", 10));
+            // More copies than one listing page holds.
+            string bucket = StandIns.Bucket("remove", ("contoso/daily/a.zip", 10), ("contoso/daily/b.zip", 10), ("contoso/daily/c.zip", 10), ("contoso/weekly/b.zip", 10));
             string log = Path.Combine(StandIns.TempDir(), "remove.log");
 
             Assert.Equal(0, Program.Run(new[] { "REMOVE", bucket, "daily", "0", log, "N/A" }));

@@ -34,11 +34,11 @@ namespace IXRORIO.Tests
         }
 
         [Fact]
-        public void Cut_off_variants_take_the_parameter_and_end_with_xp_delete_file()
+        public void Cut_off_variants_quote_the_date_and_end_with_xp_delete_file()
         {
-            foreach (string command in new[] { sql.AllDbsBackup("/b", "@CUT_OFF_DATE"), sql.SingleDbBackup("Sales", "/b", "@CUT_OFF_DATE") })
+            foreach (string command in new[] { sql.AllDbsBackup("/b", "2026-12-07T10:00:00"), sql.SingleDbBackup("Sales", "/b", "2026-12-07T10:00:00") })
             {
-                Assert.Contains("SET @cutOffDate = @CUT_OFF_DATE ", command);
+                Assert.Contains("SET @cutOffDate = '2026-12-07T10:00:00' ", command);
                 Assert.EndsWith("EXEC xp_delete_file 0,  @path, N'bak', @cutOffDate; ", command);
             }
             Assert.DoesNotContain("xp_delete_file", sql.SingleDbBackup("Sales", "/b"));

@@ -45,6 +45,8 @@ namespace IXRORIO.Tests
         private Process Start(string arguments, int port)
         {
             ProcessStartInfo info = new ProcessStartInfo("python3", arguments) { UseShellExecute = false, RedirectStandardOutput = true };
+            // The storage lists in pages of 2 keys, so that the tests' small buckets page as large ones do.
+            info.EnvironmentVariables["MOTO_S3_DEFAULT_MAX_KEYS"] = "2";
             Process process = Process.Start(info);
             process.OutputDataReceived += (s, e) => { lock (MAIL) MAIL.AppendLine(e.Data); };
             process.BeginOutputReadLine();
@@ -75,7 +77,7 @@ namespace IXRORIO.Tests
             {
                 if (client.ListBuckets().Buckets.Exists(b => b.BucketName == name))
                 {
-                    foreach (S3Object o in client.ListObjects(name).S3Objects)
+                    foreach (S3Object o in client.ListObjects(new ListObjectsRequest { BucketName = name, MaxKeys = 1000 }).S3Objects)
                         client.DeleteObject(name, o.Key);
                 }
                 else
