@@ -70,9 +70,17 @@ namespace IXRORIO
             ListObjectsRequest request = new ListObjectsRequest();
             request.BucketName = bucket;
 
-            ListObjectsResponse response = S3CLIENT.ListObjects(request);
+            ListObjectsResponse response;
+            do
+            {
+                response = S3CLIENT.ListObjects(request);
 
-            totalsize = totalsize + response.S3Objects.Sum(o => o.Size);
+                totalsize = totalsize + response.S3Objects.Sum(o => o.Size);
+
+                if (response.IsTruncated.Value && response.S3Objects.Count > 0)
+                    request.Marker = response.S3Objects[response.S3Objects.Count - 1].Key;
+            }
+            while (response.IsTruncated.Value);
 
             string SIZE = FormatBytes(totalsize);
 
@@ -281,9 +289,9 @@ namespace IXRORIO
                     if (Path.GetExtension(name) == ".zip")
                     {
                         lvBackupsList.Items.Add(new ListViewItem(new[] { name, Convert.ToDateTime(lastmodified).ToString(), size }));
-                    }
 
-                    LoadBackupsChart(lastmodified, size);
+                        LoadBackupsChart(lastmodified, size);
+                    }
                 }
                 if (response.IsTruncated.Value && response.S3Objects.Count > 0)
                     request.Marker = response.S3Objects[response.S3Objects.Count - 1].Key;

@@ -156,24 +156,24 @@ namespace IXRORIO
                 if (File.Exists(outputFile)){ File.Delete(outputFile); }
 
                 byte[] pass_word = new UnicodeEncoding().GetBytes(PASSWORD);
-                FileStream fs_out = new FileStream(outputFile, FileMode.Create);
-                RijndaelManaged RMCrypto = new RijndaelManaged();
-                CryptoStream cryptStream = new CryptoStream(fs_out, RMCrypto.CreateEncryptor(pass_word, pass_word), CryptoStreamMode.Write);
-                FileStream fs_in = new FileStream(inputFile, FileMode.Open);
-
-                int data;
-
-                while ((data = fs_in.ReadByte()) != -1)
+                using (FileStream fs_out = new FileStream(outputFile, FileMode.Create))
+                using (RijndaelManaged RMCrypto = new RijndaelManaged())
+                using (CryptoStream cryptStream = new CryptoStream(fs_out, RMCrypto.CreateEncryptor(pass_word, pass_word), CryptoStreamMode.Write))
+                using (FileStream fs_in = new FileStream(inputFile, FileMode.Open))
                 {
-                    cryptStream.WriteByte((byte)data);
-                }
+                    int data;
 
-                fs_in.Close();
-                cryptStream.Close();
-                fs_out.Close();
+                    while ((data = fs_in.ReadByte()) != -1)
+                    {
+                        cryptStream.WriteByte((byte)data);
+                    }
+                }
             }
             catch
             {
+                // The caller gets the error, with no partial file left in its place.
+                if (File.Exists(outputFile)) { File.Delete(outputFile); }
+                throw;
             }
         }
 
@@ -189,24 +189,24 @@ namespace IXRORIO
                 if (File.Exists(outputFile)) { File.Delete(outputFile); }
 
                 byte[] pass_word = new UnicodeEncoding().GetBytes(PASSWORD);
-                FileStream fs_in = new FileStream(inputFile, FileMode.Open);
-                RijndaelManaged RMCrypto = new RijndaelManaged();
-                CryptoStream cryptStream = new CryptoStream(fs_in, RMCrypto.CreateDecryptor(pass_word, pass_word), CryptoStreamMode.Read);
-                FileStream fs_out = new FileStream(outputFile, FileMode.Create);
-
-                int data;
-
-                while ((data = cryptStream.ReadByte()) != -1)
+                using (FileStream fs_in = new FileStream(inputFile, FileMode.Open))
+                using (RijndaelManaged RMCrypto = new RijndaelManaged())
+                using (CryptoStream cryptStream = new CryptoStream(fs_in, RMCrypto.CreateDecryptor(pass_word, pass_word), CryptoStreamMode.Read))
+                using (FileStream fs_out = new FileStream(outputFile, FileMode.Create))
                 {
-                    fs_out.WriteByte((byte)data);
-                }
+                    int data;
 
-                fs_out.Close();
-                cryptStream.Close();
-                fs_in.Close();
+                    while ((data = cryptStream.ReadByte()) != -1)
+                    {
+                        fs_out.WriteByte((byte)data);
+                    }
+                }
             }
             catch
             {
+                // The caller gets the error, with no truncated file left in its place.
+                if (File.Exists(outputFile)) { File.Delete(outputFile); }
+                throw;
             }
         }
 
@@ -214,7 +214,7 @@ namespace IXRORIO
         {            
             if (File.Exists(sourceFileName))
             {
-                string srcWithExt = Path.ChangeExtension(sourceFileName, ".zip");
+                string srcWithExt = Path.ChangeExtension(target, ".zip");
 
                 if (File.Exists(srcWithExt)) { File.Delete(srcWithExt); }
 

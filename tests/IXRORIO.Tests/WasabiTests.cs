@@ -91,11 +91,23 @@ namespace IXRORIO.Tests
         }
 
         [Fact]
+        public void Encrypt_and_decrypt_report_a_failure_to_the_caller()
+        {
+            string dir = StandIns.TempDir();
+
+            Assert.Throws<FileNotFoundException>(() => Wasabi.EncryptFile(Path.Combine(dir, "missing.bin"), Path.Combine(dir, "sealed.bin")));
+            // A file that was never encrypted does not decrypt.
+            Assert.ThrowsAny<System.Security.Cryptography.CryptographicException>(() => Wasabi.DecryptFile(WriteFile(dir, "plain.bin", DATA), Path.Combine(dir, "opened.bin")));
+        }
+
+        [Fact]
         public void Compress_holds_the_file_under_the_target_name_and_decompress_unpacks_it()
         {
             string dir = StandIns.TempDir();
             string source = WriteFile(dir, "report.bak", DATA);
 
+            Wasabi.CompressFile(WriteFile(dir, "old.bak", new byte[] { 1 }), Path.Combine(dir, "archive.dat"));
+            // Compressing again to the same target replaces its archive.
             Wasabi.CompressFile(source, Path.Combine(dir, "archive.dat"));
             Wasabi.DeCompressFile(Path.Combine(dir, "archive.zip"), Path.Combine(dir, "out"));
 
