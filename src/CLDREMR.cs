@@ -70,15 +70,15 @@ namespace IXRORIO
                         BucketName = BUCKET_NAME
                     };
 
+                    var deleteRequest = new DeleteObjectRequest
+                    {
+                        BucketName = BUCKET_NAME
+                    };
+
                     ListObjectsResponse response;
                     do
                     {
                         response = client.ListObjects(request);
-
-                        var deleteRequest = new DeleteObjectRequest
-                        {
-                            BucketName = BUCKET_NAME
-                        };
 
                         if (response != null && response.S3Objects != null)
                         {
