@@ -48,7 +48,7 @@ namespace IXRORIO
 
             try
             {
-                if (ReadINI() == true)
+                if (ReadINI())
                 {
                     CreateLog("Start Timestamp: ", DateTime.Now.ToString());
 
@@ -89,7 +89,7 @@ namespace IXRORIO
                                     if (entry.LastModified < DateTime.Now.Subtract(TimeSpan.FromDays(Convert.ToInt32(NUM_DAYS))))
                                     {
                                         deleteRequest.Key = entry.Key;
-                                        var deleteResponse = client.DeleteObject(deleteRequest);
+                                        client.DeleteObject(deleteRequest);
                                     }
                                 }
                             }
@@ -154,15 +154,15 @@ namespace IXRORIO
                         {
                             if (line.StartsWith("SERVICE_URL"))
                             {
-                                SERVICE_URL = DecryptValue(line.Substring(11 + 1));
+                                SERVICE_URL = DecryptValue(line.Substring(12));
                             }
                             if (line.StartsWith("ACCESS_KEY"))
                             {
-                                ACCESS_KEY = DecryptValue(line.Substring(10 + 1));
+                                ACCESS_KEY = DecryptValue(line.Substring(11));
                             }
                             if (line.StartsWith("SECRET_KEY"))
                             {
-                                SECRET_KEY = DecryptValue(line.Substring(10 + 1));
+                                SECRET_KEY = DecryptValue(line.Substring(11));
                             }
                         }
                     }

@@ -304,7 +304,7 @@ namespace IXRORIO
         {
             string tempFile = Path.Combine(LOCAL_PATH, Path.GetRandomFileName());
 
-            TransferUtilityUploadRequest request = new TransferUtilityUploadRequest();
+            TransferUtilityUploadRequest request;
 
             try
             {
@@ -476,14 +476,13 @@ namespace IXRORIO
                         Key = key
                     };
 
-                    var SOURCE_FILE_PATH = fileTransferUtilityRequest.FilePath;
                     var TEMP_FILE = Path.Combine(DOWNLOAD_DIR, "decrypted.zip");
 
                     // download file to given location
                     await transferUtility.DownloadAsync(fileTransferUtilityRequest);
 
                     if (fileTransferUtilityRequest.Key.Contains("encrypted"))
-                        await DecryptFile(SOURCE_FILE_PATH, TEMP_FILE, true);
+                        await DecryptFile(filePath, TEMP_FILE, true);
                 }
             }
             catch (Exception x)
@@ -505,8 +504,6 @@ namespace IXRORIO
         public static List<ListViewItem> GetItemsList(string service_url, string access_key, string secret_key, string bucket)
         {
             List<ListViewItem> items = new List<ListViewItem>();
-            ListViewItem item = new ListViewItem();
-            AmazonS3Client client;
 
             var credentials = new Amazon.Runtime.BasicAWSCredentials(access_key, secret_key);
 
@@ -517,7 +514,7 @@ namespace IXRORIO
                 UseHttp = service_url.StartsWith("http://")
             };
 
-            client = new AmazonS3Client(credentials, s3Config);
+            var client = new AmazonS3Client(credentials, s3Config);
 
 
             ListObjectsRequest request = new ListObjectsRequest();
@@ -533,12 +530,11 @@ namespace IXRORIO
                 {
                     string name             = obj.Key;
                     string LastMod          = obj.LastModified.ToString();
-                    string size             = FormatBytes(obj.Size).ToString();
+                    string size             = FormatBytes(obj.Size);
 
                     if (Path.GetExtension(name) == ".zip")
                     {
-                        item = new ListViewItem(new[] { name, Convert.ToDateTime(LastMod).ToString(), size});
-                        items.Add(item);
+                        items.Add(new ListViewItem(new[] { name, Convert.ToDateTime(LastMod).ToString(), size}));
                     }
                 }
 

@@ -82,9 +82,7 @@ namespace IXRORIO
             }
             while (response.IsTruncated.Value);
 
-            string SIZE = FormatBytes(totalsize);
-
-            lvBuckets.Items.Add(new ListViewItem(new[] { bucket, SIZE }));
+            lvBuckets.Items.Add(new ListViewItem(new[] { bucket, FormatBytes(totalsize) }));
 
             if (bucket == SQL_BUCKET_NAME)
             {
@@ -101,9 +99,7 @@ namespace IXRORIO
             chrBackups.Visible = true;
 
             ListViewItemComparer listViewCompare = new ListViewItemComparer();
-            decimal tmp = listViewCompare.ConvertToBytes(size);
-
-            decimal backupSize = tmp / 1024 / 1024;
+            decimal backupSize = listViewCompare.ConvertToBytes(size) / 1024 / 1024;
 
             chrBackups.Series["Backups"].Points.AddXY(date, backupSize);
         }
@@ -273,7 +269,7 @@ namespace IXRORIO
 
             ListObjectsRequest request = new ListObjectsRequest();
             request.BucketName = bucket;
-            this.Text = this.Text = this.Text + " - Bucket Name '" + bucket + "'";
+            this.Text = this.Text + " - Bucket Name '" + bucket + "'";
 
             ListObjectsResponse response;
             do
@@ -282,9 +278,8 @@ namespace IXRORIO
                 foreach (S3Object entry in response.S3Objects)
                 {
                     string name = entry.Key;
-                    DateTime? date = entry.LastModified;
-                    string lastmodified = date.ToString();
-                    string size = FormatBytes(entry.Size).ToString();
+                    string lastmodified = entry.LastModified.ToString();
+                    string size = FormatBytes(entry.Size);
 
                     if (Path.GetExtension(name) == ".zip")
                     {

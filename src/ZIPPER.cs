@@ -31,7 +31,7 @@ namespace IXRORIO
                 if (ZIP_DIR != "N/A") { 
                     // The log is cleared only in folder mode; in .bak mode each run keeps
                     // appending to the existing backup.log.
-                    if (File.Exists(LOG_PATH)) { File.Delete(Path.Combine(LOG_PATH)); } 
+                    if (File.Exists(LOG_PATH)) { File.Delete(LOG_PATH); } 
                 }
 
                 CreateLog("Start Timestamp: ", DateTime.Now.ToString());
