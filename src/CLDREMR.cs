@@ -212,19 +212,19 @@ namespace IXRORIO
         {
             if (!File.Exists(LOG_PATH))
             {
-                StreamWriter newTask = new StreamWriter(LOG_PATH);
-                newTask.WriteLine(step);
-                newTask.Write(content);
-                newTask.Close();
+                StreamWriter sw = new StreamWriter(LOG_PATH);
+                sw.WriteLine(step);
+                sw.Write(content);
+                sw.Close();
             }
             else
             {
-                using (StreamWriter newTask = File.AppendText(LOG_PATH))
+                using (StreamWriter sw = File.AppendText(LOG_PATH))
                 {
-                    newTask.WriteLine("");
-                    newTask.WriteLine(step);
-                    newTask.Write(content);
-                    newTask.Close();
+                    sw.WriteLine("");
+                    sw.WriteLine(step);
+                    sw.Write(content);
+                    sw.Close();
                 }
             }
         }

@@ -49,8 +49,8 @@ namespace IXRORIO
                 GetBucketData(BucketItem);
             }
             LoadStorageChart(SQL_BUCKET_SIZE, TOP_LEVEL_BUCKET_SIZE);
-            decimal gb = System.Convert.ToDecimal(STORAGE_SIZE);
-            gbStorage.Text = "Storage allocated size: " + (gb / 1024 / 1024 / 1024).ToString() + " GB ";
+            decimal bytes = System.Convert.ToDecimal(STORAGE_SIZE);
+            gbStorage.Text = "Storage allocated size: " + (bytes / 1024 / 1024 / 1024).ToString() + " GB ";
 
         }
 

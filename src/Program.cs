@@ -52,7 +52,7 @@ namespace IXRORIO
                     ZIPPER.ZIP_DIR = args[1];
                     ZIPPER.BKP_DIR = args[2];
                     ZIPPER.SMS_NUM = args[3];
-                    return Exit(ZIPPER.RunCompression());
+                    return ExitCode(ZIPPER.RunCompression());
 
                 case "UPLOAD":
                     CLDSVC.BUCKET_NAME = args[1];
@@ -61,7 +61,7 @@ namespace IXRORIO
                     CLDSVC.LOCAL_PATH = args[4];
                     CLDSVC.ENCRYPT = args[5];
                     CLDSVC.SMS_NUM = args[6];
-                    return Exit(CLDSVC.RunUpload());
+                    return ExitCode(CLDSVC.RunUpload());
 
                 case "REMOVE":
                     CLDREMR.BUCKET_NAME = args[1];
@@ -69,16 +69,16 @@ namespace IXRORIO
                     CLDREMR.NUM_DAYS = args[3];
                     CLDREMR.LOG_PATH = args[4];
                     CLDREMR.SMS_NUM = args[5];
-                    return Exit(CLDREMR.RunRemoval());
+                    return ExitCode(CLDREMR.RunRemoval());
 
                 case "DOWNLOAD":
                     CLDSVC.DOWNLOAD_BUCKET = args[1];
                     CLDSVC.DOWNLOAD_KEY = args[2];
                     CLDSVC.DOWNLOAD_FILE_NAME = args[3];
-                    return Exit(CLDSVC.RunDownload());
+                    return ExitCode(CLDSVC.RunDownload());
 
                 case "DELETE":
-                    return Exit(CLDSVC.DeleteFileAsync(args[1], args[2]));
+                    return ExitCode(CLDSVC.DeleteFileAsync(args[1], args[2]));
 
                 case "PASSWORD":
                     using (UserAuthentication dialog = new UserAuthentication { WIN_UID = args[1] })
@@ -118,7 +118,7 @@ namespace IXRORIO
             }
         }
 
-        private static int Exit(Task<bool> job)
+        private static int ExitCode(Task<bool> job)
         {
             return job.GetAwaiter().GetResult() ? 0 : 1;
         }

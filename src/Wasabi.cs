@@ -155,10 +155,10 @@ namespace IXRORIO
             {
                 if (File.Exists(outputFile)){ File.Delete(outputFile); }
 
-                byte[] pass_word = new UnicodeEncoding().GetBytes(PASSWORD);
+                byte[] key = new UnicodeEncoding().GetBytes(PASSWORD);
                 using (FileStream fs_out = new FileStream(outputFile, FileMode.Create))
                 using (RijndaelManaged RMCrypto = new RijndaelManaged())
-                using (CryptoStream cryptStream = new CryptoStream(fs_out, RMCrypto.CreateEncryptor(pass_word, pass_word), CryptoStreamMode.Write))
+                using (CryptoStream cryptStream = new CryptoStream(fs_out, RMCrypto.CreateEncryptor(key, key), CryptoStreamMode.Write))
                 using (FileStream fs_in = new FileStream(inputFile, FileMode.Open))
                 {
                     int data;
@@ -188,10 +188,10 @@ namespace IXRORIO
             {
                 if (File.Exists(outputFile)) { File.Delete(outputFile); }
 
-                byte[] pass_word = new UnicodeEncoding().GetBytes(PASSWORD);
+                byte[] key = new UnicodeEncoding().GetBytes(PASSWORD);
                 using (FileStream fs_in = new FileStream(inputFile, FileMode.Open))
                 using (RijndaelManaged RMCrypto = new RijndaelManaged())
-                using (CryptoStream cryptStream = new CryptoStream(fs_in, RMCrypto.CreateDecryptor(pass_word, pass_word), CryptoStreamMode.Read))
+                using (CryptoStream cryptStream = new CryptoStream(fs_in, RMCrypto.CreateDecryptor(key, key), CryptoStreamMode.Read))
                 using (FileStream fs_out = new FileStream(outputFile, FileMode.Create))
                 {
                     int data;
@@ -214,11 +214,11 @@ namespace IXRORIO
         {            
             if (File.Exists(sourceFileName))
             {
-                string srcWithExt = Path.ChangeExtension(target, ".zip");
+                string targetZip = Path.ChangeExtension(target, ".zip");
 
-                if (File.Exists(srcWithExt)) { File.Delete(srcWithExt); }
+                if (File.Exists(targetZip)) { File.Delete(targetZip); }
 
-                using (ZipArchive archive = System.IO.Compression.ZipFile.Open(Path.ChangeExtension(target, ".zip"), ZipArchiveMode.Create))
+                using (ZipArchive archive = ZipFile.Open(targetZip, ZipArchiveMode.Create))
                 {
                     archive.CreateEntryFromFile(sourceFileName, Path.GetFileName(target));
                 }

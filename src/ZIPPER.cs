@@ -62,8 +62,8 @@ namespace IXRORIO
                         // Takes the part of the only .bak file's name before the first underscore,
                         // e.g. "Sales_full.bak" gives "Sales_". A name with no underscore makes
                         // IndexOf return -1 and Substring throw, which lands in the outer catch.
-                        string firstFile = Path.GetFileName(bkpFiles[0]).Substring(0, Path.GetFileName(bkpFiles[0]).IndexOf("_")) + "_";
-                        ZIP_FILENAME = firstFile + ZIP_FILENAME;
+                        string prefix = Path.GetFileName(bkpFiles[0]).Substring(0, Path.GetFileName(bkpFiles[0]).IndexOf("_")) + "_";
+                        ZIP_FILENAME = prefix + ZIP_FILENAME;
                     }
                     string destinationZipFile = Path.Combine(BKP_DIR, ZIP_FILENAME);
                     if (File.Exists(destinationZipFile)) { File.Delete(destinationZipFile); }
