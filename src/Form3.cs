@@ -339,7 +339,7 @@ namespace IXRORIO
                 comparer.Size = true;
             }
 
-            // Set the ListView1's item sorter to the comparer.
+            // Set the list's item sorter to the comparer.
             lvBackupsList.ListViewItemSorter = comparer;
             // Sort.
             lvBackupsList.Sort();

@@ -48,7 +48,6 @@ namespace IXRORIO
                     string destinationZipFile = Path.Combine(BKP_DIR, ZIP_FILENAME);
                     if (File.Exists(destinationZipFile)) { File.Delete(destinationZipFile); }
                     
-                    // --- SKIP FILES THAT ARE LOCKED ---
                     CreateZipFromDirectorySkippingErrors(ZIP_DIR, destinationZipFile);
                 }
                 else
@@ -72,7 +71,6 @@ namespace IXRORIO
                     {
                         foreach (string file in bkpFiles)
                         {
-                            // --- ALSO SKIP SQL .BAK FILES IF THEY ARE LOCKED ---
                             try
                             {
                                 // A locked file is logged, skipped and kept; the archive is still
